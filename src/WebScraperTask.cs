@@ -101,10 +101,10 @@ namespace TelveTo.Web.Scrapping
             var articleSummaryFindClassEmpty = string.IsNullOrEmpty(ArticleSummaryFindClass);
             var pageRangeStartGtZero = PageRangeStart > 0;
             var pageRangeEndGtZero = PageRangeEnd > 0;
-            // Only the difference is checked, so both ends count toward the limit. Start 1 and end
-            // 26 passes (a difference of 25); 1 to 27 fails. If end is below start, the difference
-            // is negative, and this check passes.
-            var pageRangeGtMax = (PageRangeEnd - PageRangeStart) > 25;
+            // Both ends are scraped, so the page count is the difference plus one. Start 1 and end
+            // 25 passes (25 pages); 1 to 26 fails. If end is below start, the count is below one,
+            // and this check passes.
+            var pageRangeGtMax = (PageRangeEnd - PageRangeStart + 1) > 25;
             var isScrapeResultsEmpty = string.IsNullOrEmpty(ScrapeResults);
 
             // Checks run in this order and stop at the first failure, so only one error is
