@@ -179,7 +179,7 @@ namespace TelveTo.Web.Scrapping
         {
             var result = PageRangeStart;
             bool refire = true;
-            componentEvents.FireInformation(0, "Get Blog", $"PageRangeStart = [{result}].", "", 0, ref refire);
+            componentEvents.FireInformation(0, "Get PageRangeStart", $"PageRangeStart = [{result}].", "", 0, ref refire);
             return result;
         }
 
@@ -187,7 +187,7 @@ namespace TelveTo.Web.Scrapping
         {
             var result = PageRangeEnd;
             bool refire = true;
-            componentEvents.FireInformation(0, "Get Blog", $"PageRangeEnd = [{result}].", "", 0, ref refire);
+            componentEvents.FireInformation(0, "Get PageRangeEnd", $"PageRangeEnd = [{result}].", "", 0, ref refire);
             return result;
         }
 
@@ -252,9 +252,9 @@ namespace TelveTo.Web.Scrapping
             int pageRangeStart, int pageRangeEnd, string scrapeResults)
         {
             var primaryExecutionFilename = fileName;
-            // The executable path is wrapped in quotes here, and the arguments are built
+            // The executable path is passed as it is, and the arguments are built
             // separately.
-            var execName = $"\"{primaryExecutionFilename}\"";
+            var execName = primaryExecutionFilename;
 
             var start = new ProcessStartInfo(execName);
             // The scraper reads its arguments by position, so this order is fixed: blog, article
