@@ -39,6 +39,7 @@ namespace DJWebScraper
                     {
                         var imageElement = article.Descendants(articleImageFindTag)
                             .FirstOrDefault(n => articleImageFindClass.Length == 0 || n.HasClass(articleImageFindClass));
+                        // DescendantsAndSelf("img") yields the element itself whatever its name, so filter here.
                         var image = imageElement == null ? null
                             : articleImageFindAttrib.Length > 0 ? imageElement.GetAttributeValue(articleImageFindAttrib, null)
                             : imageElement.DescendantsAndSelf().FirstOrDefault(n => n.Name == "img")?.GetAttributeValue("src", null);
