@@ -135,8 +135,8 @@ namespace TelveTo.Web.Scrapping
 
         /// <summary>
         /// Each setting is read and logged as an information event before launch, so the log shows
-        /// the values actually used. Any exception, whether from a getter or from process launch,
-        /// becomes a single error event with its message and stack trace, and Execute returns
+        /// the values actually used. Any exception, whether from a getter, from process launch or
+        /// from the scraper's nonzero exit code, becomes a single error event with its message and stack trace, and Execute returns
         /// Failure.
         /// </summary>
         public override DTSExecResult Execute(Connections connections, VariableDispenser variableDispenser, IDTSComponentEvents componentEvents, IDTSLogging log, object transaction)
@@ -281,13 +281,16 @@ namespace TelveTo.Web.Scrapping
             // PageRangeEnd
             // ScrapeResults
 
-            Process proc = new Process();
+            using (Process proc = new Process())
+            {
                 proc.StartInfo = start;
-                // The process is started but never waited on, and its exit code is not read.
-                // Execute therefore reports Success once the program has launched, not once
-                // scraping has finished. An exception from Start, such as a missing executable, is
-                // caught by Execute and reported as a failure.
+                // Execute waits for scraping to finish, so later steps find the results. A nonzero
+                // exit code, or an exception from Start such as a missing executable, is caught by
+                // Execute and reported as a failure.
                 proc.Start();
+                proc.WaitForExit();
+                if (proc.ExitCode != 0) throw new Exception($"{fileName} exited with code {proc.ExitCode}.");
+            }
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Microsoft.SqlServer.Dts.Runtime;
 using TelveTo.Web.Scrapping;
 using Xunit;
@@ -37,16 +36,13 @@ namespace WebScraper.Tests
             Assert.Equal(DTSExecResult.Success, task.Execute(null, null, events, null, null));
             Assert.Empty(events.Errors);
             Assert.Contains("Get PageRangeEnd: PageRangeEnd = [2].", events.Information);
+            Assert.Equal(new[] { "Page,Image,Summary", "1,\"/1.jpg\",\"Page 1\"", "2,\"/2.jpg\",\"Page 2\"" },
+                File.ReadAllLines(scrapeResults));
 
-            // Execute does not wait for the scraper, so wait for its results here.
-            var expected = new[] { "Page,Image,Summary", "1,\"/1.jpg\",\"Page 1\"", "2,\"/2.jpg\",\"Page 2\"" };
-            var lines = new string[0];
-            for (var tries = 0; tries < 300 && lines.Length < expected.Length; tries++)
-            {
-                Thread.Sleep(100);
-                lines = File.Exists(scrapeResults) ? File.ReadAllLines(scrapeResults) : lines;
-            }
-            Assert.Equal(expected, lines);
+            // Page 4 is missing, so the scraper exits with an error and Execute fails.
+            task.PageRangeEnd = 4;
+            Assert.Equal(DTSExecResult.Failure, task.Execute(null, null, events, null, null));
+            Assert.Single(events.Errors);
             Directory.Delete(folder, true);
         }
 
