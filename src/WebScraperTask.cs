@@ -136,8 +136,8 @@ namespace TelveTo.Web.Scrapping
         /// <summary>
         /// Each setting is read and logged as an information event before launch, so the log shows
         /// the values actually used. Any exception, whether from a getter, from process launch or
-        /// from the scraper's nonzero exit code, becomes a single error event with its message and stack trace, and Execute returns
-        /// Failure.
+        /// from the scraper's nonzero exit code, becomes a single error event with its message and
+        /// stack trace, and Execute returns Failure.
         /// </summary>
         public override DTSExecResult Execute(Connections connections, VariableDispenser variableDispenser, IDTSComponentEvents componentEvents, IDTSLogging log, object transaction)
         {
