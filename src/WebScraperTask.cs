@@ -251,12 +251,9 @@ namespace TelveTo.Web.Scrapping
             string articleImageFindClass, string articleImageFindAttrib, string articleSummaryFindClass, 
             int pageRangeStart, int pageRangeEnd, string scrapeResults)
         {
-            var primaryExecutionFilename = fileName;
             // The executable path is passed as it is, and the arguments are built
             // separately.
-            var execName = primaryExecutionFilename;
-
-            var start = new ProcessStartInfo(execName);
+            var start = new ProcessStartInfo(fileName);
             // The scraper reads its arguments by position, so this order is fixed: blog, article
             // class, image tag, image class, image attribute, summary class, start page, end page,
             // results path. Every string is quoted, so an empty value still takes its slot and
